@@ -1,0 +1,30 @@
+using UnityEngine;
+
+public class SFShaker : MonoBehaviour
+{
+
+	private float _startTime = -1000;
+	public float Duration = 1;
+	public Vector3 Amount = new Vector3(0.5f, 0.5f, 0);
+	private Vector3 _startPosition;
+	// Use this for initialization
+	void Start () {
+	
+	}
+
+	public void DoShake()
+	{
+		_startTime = Time.time;
+		_startPosition = transform.position;
+	}
+
+
+
+	public void Update()
+	{
+	    if (Time.time - _startTime < Duration)
+	    {
+	        transform.position = _startPosition + Random.Range(-1f, 1f) * Amount;
+	    }
+	}
+}
