@@ -47,7 +47,7 @@ public class SFStatisticsManager : MonoBehaviour
 		}
 	}
 	
-	public void RecordAction(string action, string actionDataString1, int actionDataInt1, float actionDataFloat1)
+	public void RecordAction(string action, string actionDataString1, int actionDataInt1 = 0, float actionDataFloat1 = 0f)
 	{
 		int numActions = PlayerPrefs.GetInt("NumActions");
 		PlayerPrefs.SetString("ActionType" + numActions, action);

@@ -96,6 +96,7 @@ public class SFOfferManager : MonoBehaviour
         };
         SFStatisticsManager.GetInstance().RecordAction("OfferClicked", _pendingOffer.PackageName);
         SendOfferClickRequest(offer.OfferID, clickid);
+        if (_currentInterval == -1) QueryInstalledOffers();
         _urlResolver.ResolveUrl(url);
 
     }

@@ -4,8 +4,6 @@ using Soomla;
 using Soomla.Profile;
 using UnityEngine;
 using UnityEngine.UI;
-using Soomla.Highway;
-using Assets.Highway.Scripts.Common;
 
 public class SFScreenSelection : MonoBehaviour
 {

@@ -1,0 +1,5 @@
+public enum EPointType
+{
+    Corner,
+    Tangent
+}

@@ -1,0 +1,10 @@
+namespace Assets.Common.Source
+{
+    public enum SFLogTypes
+    {
+        VERBOSE,
+        INFO,
+        WARNING,
+        ERROR
+    }
+}
