@@ -62,7 +62,7 @@ public static class ShopCatalog
 
     static T Item<T>(Transform parent, string id, string name, string description, SFShopItem.EShopItemType type) where T : SFShopItem
     {
-        var go = new GameObject(id);
+        var go = new GameObject(name);
         go.transform.SetParent(parent, false);
         var item = go.AddComponent<T>();
         item.Id = id;
@@ -82,6 +82,7 @@ public static class ShopCatalog
         for (int level = 1; level <= levels; level++)
         {
             var upgrade = Item<SFShopItem>(good.transform, id + "_" + level, name + " " + level, description, SFShopItem.EShopItemType.Upgrade);
+            upgrade.Name = name;
             upgrade.Cost = firstLevelCost * level * (level + 1) / 2;
             upgrade.Upgradeable = good;
             upgrade.PrevUpgrade = prev;

@@ -32,7 +32,8 @@ public abstract class GameTest : IDisposable
             Server = new CyvaFenServer();
             Server.Start();
         }
-        Scenes.Register(Server?.Url ?? "http://127.0.0.1:9/");
+        Scenes.ServerUrl = Server?.Url ?? "http://127.0.0.1:9/";
+        Scenes.Register();
     }
 
     public void Dispose()
@@ -46,20 +47,30 @@ public abstract class GameTest : IDisposable
     // Static fields of the game and the stand-ins go back to their first values, as in a new process.
     private static void RestoreStatics()
     {
-        var types = new[] { typeof(Engine).Assembly, typeof(SFShopManager).Assembly, typeof(Scenes).Assembly }
-            .SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters);
-        var fields = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            .Where(f => !f.IsLiteral && !f.IsInitOnly);
         if (_statics == null)
         {
             _statics = new Dictionary<FieldInfo, object>();
-            foreach (var f in fields) _statics[f] = Copy(f.GetValue(null));
+            var types = new[] { typeof(Engine).Assembly, typeof(SFShopManager).Assembly, typeof(Scenes).Assembly }
+                .SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters);
+            foreach (var f in types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+                if (!f.IsLiteral) _statics[f] = Copy(f.GetValue(null), null);
         }
-        foreach (var pair in _statics) pair.Key.SetValue(null, Copy(pair.Value));
+        foreach (var pair in _statics)
+            if (pair.Key.IsInitOnly) Copy(pair.Value, pair.Key.GetValue(null));
+            else pair.Key.SetValue(null, Copy(pair.Value, null));
     }
 
-    private static object Copy(object v) =>
-        v is ICollection c && v.GetType().IsGenericType && !(v is Array) ? Activator.CreateInstance(v.GetType(), c) : v;
+    // A copy of a collection (into `into` when given), else the value itself.
+    private static object Copy(object v, object into)
+    {
+        if (!(v is IEnumerable e) || v is string || !v.GetType().IsGenericType) return v;
+        var copy = into ?? Activator.CreateInstance(v.GetType());
+        copy.GetType().GetMethod("Clear").Invoke(copy, null);
+        var add = copy.GetType().GetMethod("Add", copy.GetType().GetGenericArguments());
+        foreach (var x in e.Cast<object>().ToList())
+            add.Invoke(copy, x.GetType().Name.StartsWith("KeyValuePair") ? new[] { x.GetType().GetProperty("Key").GetValue(x), x.GetType().GetProperty("Value").GetValue(x) } : new[] { x });
+        return copy;
+    }
 
     protected void Load(string scene)
     {

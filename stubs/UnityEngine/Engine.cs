@@ -355,14 +355,32 @@ namespace UnityEngine
 
         public static bool Click(string name)
         {
-            var go = AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            var go = Visible(name);
             return go != null && EventSystems.PointerInput.Click(go);
         }
 
         public static bool Drag(string name, float dy)
         {
-            var go = AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+            var go = Visible(name);
             return go != null && EventSystems.PointerInput.Drag(go, dy);
+        }
+
+        // The first active object of that name; "a/b" is an object b with an ancestor named a.
+        private static GameObject Visible(string path)
+        {
+            var parts = path.Split('/');
+            return AllObjects().FirstOrDefault(g =>
+            {
+                if (g.name != parts[^1] || !g.activeInHierarchy) return false;
+                var t = g.transform.parent;
+                for (int i = parts.Length - 2; i >= 0; i--)
+                {
+                    while (t != null && t.gameObject.name != parts[i]) t = t.parent;
+                    if (t == null) return false;
+                    t = t.parent;
+                }
+                return true;
+            });
         }
 
         public static void AddAnimationEvent(Animator animator, string triggerOrState, float seconds, string method) =>

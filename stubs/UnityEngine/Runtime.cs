@@ -64,7 +64,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static Touch GetTouch(int i) => touches[i];
-        internal static void SetKey(KeyCode key, bool down) { if (down) _held.Add(key); else _held.Remove(key); }
+        internal static void SetKey(KeyCode key, bool down) { if (down) _held.Add(key); else { _held.Remove(key); _before.Remove(key); } }
 
         internal static void BeginFrame()
         {

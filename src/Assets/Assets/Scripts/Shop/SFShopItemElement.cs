@@ -51,6 +51,7 @@ namespace SFSDK
         public void SetShopItem(SFShopItem shopItem)
         {
             _shopItem = shopItem;
+            name = shopItem.Id; // the row is named after its item, so that it can be told (and clicked) by name
         }
 
         public SFShopItem GetShopItem()
