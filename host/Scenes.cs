@@ -56,8 +56,8 @@ public static class Scenes
     static void Test()
     {
         PointServer();
-        // the project's layer matrix (fish do not hit fish) wants Physics2D.IgnoreLayerCollision, which the engine lacks yet:
-        // Physics2D.IgnoreLayerCollision(FishLayer, FishLayer);
+        // the project's layer matrix: fish do not hit fish
+        Physics2D.IgnoreLayerCollision(FishLayer, FishLayer);
         _click = Clip("click");
 
         // managers, first so that they start first

@@ -74,6 +74,7 @@ namespace UnityEngine
             QuitRequested = false;
             Input.Reset();
             Time.Reset();
+            Physics2D.Ignored.Clear();
             _fixedTime = 0;
         }
 

@@ -7,6 +7,14 @@ namespace UnityEngine
     public static class Physics2D
     {
         public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
+        internal static readonly HashSet<(int, int)> Ignored = new HashSet<(int, int)>();
+
+        // The project's layer collision matrix.
+        public static void IgnoreLayerCollision(int a, int b, bool ignore = true)
+        {
+            if (ignore) { Ignored.Add((a, b)); Ignored.Add((b, a)); }
+            else { Ignored.Remove((a, b)); Ignored.Remove((b, a)); }
+        }
     }
 
     public struct ContactPoint2D
@@ -135,7 +143,7 @@ namespace UnityEngine
                 {
                     Rigidbody2D ra = owners[i], rb = owners[k];
                     bool trigger = cols[i].isTrigger || cols[k].isTrigger;
-                    if (ReferenceEquals(ra, rb) || apart.Contains((ra, rb)))
+                    if (ReferenceEquals(ra, rb) || apart.Contains((ra, rb)) || Physics2D.Ignored.Contains((cols[i].gameObject.layer, cols[k].gameObject.layer)))
                     {
                         continue;
                     }
