@@ -97,6 +97,11 @@ public class SFSocialManager : MonoBehaviour
 			PostStory(state.CachedStory);
 			state.CachedStory = null;
 		}
+		else if (state.CachedPhoto != null)
+		{
+			PostImage(state.CachedPhoto);
+			state.CachedPhoto = null;
+		}
 		else
 		{
 			BlockInput(false);

@@ -47,6 +47,7 @@ public class SFPhotoManager : MonoBehaviour
 		byte[] bytes = File.ReadAllBytes(imageFullPath);
 		Texture2D texture = new Texture2D(0, 0, TextureFormat.ARGB32, false);
 		texture.LoadImage(bytes);
+		SocialManager.PostImage(Provider.FACEBOOK, "My current cool look", imageFullPath, texture, string.Empty, null);
 	}
 
 	private IEnumerator TakeScreenShot()

@@ -111,11 +111,17 @@ namespace UnityEngine
         internal static List<Component> FindAll(Type type)
         {
             var list = new List<Component>();
-            foreach (var go in AllObjects())
-                if (go.activeInHierarchy)
-                    foreach (var c in go._components)
-                        if (c && type.IsInstanceOfType(c)) list.Add(c);
+            foreach (var root in _roots) Collect(root, type, list);
             return list;
+        }
+
+        // active objects only, in hierarchy order, without asking each object up its parents
+        private static void Collect(GameObject go, Type type, List<Component> list)
+        {
+            if (!go._active || go._destroyed || go._prefab) return;
+            foreach (var c in go._components)
+                if (c && type.IsInstanceOfType(c)) list.Add(c);
+            foreach (var t in go.transform._children) Collect(t.gameObject, type, list);
         }
 
         // ---- activation and messages ----
@@ -277,13 +283,17 @@ namespace UnityEngine
         {
             Time.Advance(1f / 60f);
             Input.BeginFrame();
-            var behaviours = FindAll<MonoBehaviour>();
-            foreach (var mb in behaviours)
-                if (mb && !mb._started && mb.isActiveAndEnabled)
-                {
-                    mb._started = true;
-                    Call(mb, "Start", null, false);
-                }
+            // Start, also for what another Start switched on
+            for (bool started = true; started;)
+            {
+                started = false;
+                foreach (var mb in FindAll<MonoBehaviour>())
+                    if (mb && !mb._started && mb.isActiveAndEnabled)
+                    {
+                        mb._started = started = true;
+                        Call(mb, "Start", null, false);
+                    }
+            }
 
             _fixedTime += Time.deltaTime;
             while (_fixedTime >= Time.fixedDeltaTime - 1e-6f && Time.timeScale > 0)
@@ -485,9 +495,8 @@ namespace UnityEngine
                     return nd;
             }
             var type = v.GetType();
-            if (type.IsValueType && type.Assembly != EngineAssembly && !type.IsSerializable) return v;
-            if (!type.IsValueType && type.Assembly != EngineAssembly && !type.IsSerializable) return v;
-            if (type.Assembly == EngineAssembly && type.IsValueType) return v;
+            // engine classes and the game's [Serializable] values are copied; the rest is shared
+            if (type.Assembly == EngineAssembly ? type.IsValueType : !type.IsSerializable) return v;
             var copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
             map[v] = copy;
             CopyFields(v, copy, map);

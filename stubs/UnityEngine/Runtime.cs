@@ -276,10 +276,6 @@ namespace UnityEngine.Events
         protected readonly List<Delegate> Listeners = new List<Delegate>();
         public void RemoveAllListeners() => Listeners.Clear();
         public int GetPersistentEventCount() => 0;
-        protected void InvokeAll(params object[] args)
-        {
-            foreach (var d in Listeners.ToArray()) d.DynamicInvoke(args);
-        }
     }
 
     [Serializable]
