@@ -120,5 +120,12 @@ public static class Program
         {
             Console.WriteLine(line);
         }
+        // what the player sees of the round besides the texts: the turtle, its stamina bar and the fish biting it
+        Transform turtle = scr_player.pref_player;
+        if (turtle && turtle.gameObject.activeInHierarchy)
+        {
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "Turtle: x {0:0.0}, y {1:0.0}, stamina {2:0}, lives {3}",
+                turtle.position.x, turtle.position.y, @global.stamina, Math.Max(@global.lives, 0)));
+        }
     }
 }

@@ -27,7 +27,7 @@ public class SFFps : MonoBehaviour {
         { 
             fps = frames * updaterate; 
             txt.text = "fps: " + Mathf.Round(fps); 
-            frames = 0; 
+            frames = 1; 
             update += updaterate; 
         }
  

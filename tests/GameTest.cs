@@ -23,15 +23,21 @@ public abstract class GameTest : IDisposable
         DataPath = Path.Combine(Path.GetTempPath(), "thebait-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
-        Engine.Reset();
-        RestoreStatics();
-        Engine.Output = Output.Add;
-        UnityEngine.Random.InitState(1);
         if (server)
         {
             Server = new CyvaFenServer();
             Server.Start();
         }
+        NewStart();
+    }
+
+    // A new start of the game, as a new process: same data folder and server, a fresh engine and statics.
+    protected void NewStart()
+    {
+        Engine.Reset();
+        RestoreStatics();
+        Engine.Output = Output.Add;
+        UnityEngine.Random.InitState(1);
         Scenes.ServerUrl = Server?.Url ?? "http://127.0.0.1:9/";
         Scenes.Register();
     }

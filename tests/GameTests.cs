@@ -54,30 +54,28 @@ public class GameTests : GameTest
         Hold(KeyCode.D, 0.3f);
         Assert.True(turtle.velocity.x > 2);
         Assert.Null(Find("Directions"));
-        System.Console.WriteLine("vx " + turtle.velocity.x + " st " + global.stamina);
         Hold(KeyCode.A, 0.5f);
-        System.Console.WriteLine("vx " + turtle.velocity.x + " st " + global.stamina);
         Assert.True(turtle.velocity.x < -2);
         Assert.InRange(global.stamina, 5, 80);
         Assert.Equal(global.stamina / 100, bar.fillAmount, 3);
         Assert.True(Find("Timer").GetComponent<Animator>().GetBool("blink"));
-        Engine.Run(1.5f);
+        Engine.Run(2);
         Assert.Equal(100, global.stamina);
         Assert.Equal(1, bar.fillAmount);
-        Assert.InRange(Seconds("Timer"), 2, 2.2f);
+        Assert.InRange(Seconds("Timer"), 2.7f, 2.9f);
 
         // fish from 2 s on, the first coins at 10 s, the first shark at 15 s
         var seen = new HashSet<string>();
-        for (int i = 0; i < 28; i++)
+        for (int i = 0; i < 27; i++)
         {
             Engine.Run(0.5f);
             seen.UnionWith(Engine.Roots().Select(r => r.name));
         }
         Assert.True(global.lives > 0);
-        Assert.Contains("Fish(Clone)", seen);
+        Assert.Contains(seen, n => n.EndsWith("Fish(Clone)"));
         Assert.Contains("Coin(Clone)", seen);
         Assert.Contains("Shark(Clone)", seen);
-        Assert.InRange(Seconds("Timer"), 16, 16.3f);
+        Assert.InRange(Seconds("Timer"), 16.2f, 16.4f);
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 // Issue 5 through the real client and the server stand-in: registration, price list, statistics, server params.
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -12,15 +11,6 @@ public class ServerTests : GameTest
     static SFShopManager Manager => Object.FindObjectOfType<SFShopManager>();
     static string Device => SystemInfo.deviceUniqueIdentifier;
 
-    // the next start of the game: same data folder and server, a new process's engine and statics
-    void Restart()
-    {
-        Engine.Reset();
-        typeof(GameTest).GetMethod("RestoreStatics", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        Engine.Output = Output.Add;
-        Scenes.ServerUrl = Server.Url;
-        Scenes.Register();
-    }
 
     [Fact]
     public void RegistrationAsksTheCountryThenRegistersAndHandlersHearItOnce()
@@ -72,7 +62,7 @@ public class ServerTests : GameTest
         Assert.Single(Server.Received("getproducts"));
         Assert.Equal(500, Manager.GetShopItem("crown").Cost);
 
-        Restart();
+        NewStart();
         Load("test");
         foreach (JsonNode product in Server.Data["Products"].AsArray())
         {
@@ -118,7 +108,7 @@ public class ServerTests : GameTest
         Assert.Equal("https://cdn.example/the-bait-post.png", p.FacebookPostImageUrl);
         Assert.Equal("https://social.example/the-bait", p.FacebookPostLink);
         Assert.Equal("LEADERBOARD_BEST_TIME", p.LeaderBoardId);
-        Assert.Equal(3, p.Tips.Length);
+        Assert.Equal(Enumerable.Range(1, 3).Select(i => (string)Server.Data["Params"]["ParamTip" + i]), p.Tips);
 
         Click("PlayButton");
         Engine.Run(0.6f);

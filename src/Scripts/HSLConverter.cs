@@ -28,6 +28,7 @@ public class SFHSLConverter{
 			mid2 = v - vsf;
 			switch (sextant)
 			{
+				case 6:
 				case 0:
 				  r = v;
 				  g = mid1;

@@ -112,10 +112,10 @@ public class SFMover : MonoBehaviour
             {
                 _currentDelta = 0;
             }
-            _waitUntilTime = Time.time + Points[_currentPos].WaitTime;
         }
         else if (_currentDelta <= 0)
         {
+            _waitUntilTime = Time.time + Points[_currentPos].WaitTime;
             --_currentPos;
 
             if (_currentPos < 0)
@@ -128,7 +128,6 @@ public class SFMover : MonoBehaviour
                 dir = Points[_currentPos + 1].Pos - Points[_currentPos].Pos;
                 _currentDelta = dir.magnitude;
             }
-            _waitUntilTime = Time.time + Points[_currentPos].WaitTime;
         }
 
         if (ExtraAnimator != null)

@@ -35,6 +35,10 @@ namespace UnityEngine
                 b = other.transform.TransformPoint(b);
             }
             float angle = body.rotation - (other != null ? other.rotation : 0);
+            if (body.isKinematic && other != null && !other.isKinematic)
+            {
+                (body, other, a, b, angle) = (other, body, b, a, -angle); // a kinematic body holds the connected one: Unity's joints act on both
+            }
             if (!started || !ReferenceEquals(startedWith, other))
             {
                 started = true;

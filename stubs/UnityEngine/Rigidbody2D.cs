@@ -29,7 +29,7 @@ namespace UnityEngine
 
         public float rotation
         {
-            get { return transform.eulerAngles.z; }
+            get { return Mathf.DeltaAngle(0, transform.eulerAngles.z); } // signed, as in Unity
             set { Vector3 e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
         }
 

@@ -14,7 +14,8 @@ namespace UnityEngine
             List<string> screens = new List<string>();
             foreach (GameObject root in Engine.Roots())
             {
-                for (int i = 0; root != null && root.activeSelf && i < root.transform.childCount; i++)
+                // objects spawned in the world (fish, effects) are no screens
+                for (int i = 0; root != null && root.activeSelf && !root.name.EndsWith("(Clone)") && i < root.transform.childCount; i++)
                 {
                     GameObject child = root.transform.GetChild(i).gameObject;
                     if (child.activeSelf)

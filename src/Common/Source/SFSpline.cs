@@ -742,7 +742,7 @@ public class SFSpline : MonoBehaviour
     {
         if( ComparePoints( i2.StartPoint, i2.StartAmount, i1.StartPoint, i1.StartAmount ) )
         {
-            if( ComparePoints( i1.StartPoint, i1.StartAmount, i2.EndPoint, i2.EndAmount ) )
+            if( ComparePoints( i2.EndPoint, i2.EndAmount, i1.EndPoint, i1.EndAmount ) && !ComparePoints( i2.EndPoint, i2.EndAmount, i1.StartPoint, i1.StartAmount ) )
             {
                 i2.EndPoint=i1.EndPoint;
                 i2.EndAmount=i1.EndAmount;
