@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -117,12 +116,7 @@ public class GameTests : GameTest
         Assert.Equal(best, Seconds("BestTimeValue"));
         Assert.NotEqual("", Text("Tip"));
 
-        // a new start on the same data folder
-        Engine.Reset();
-        typeof(GameTest).GetMethod("RestoreStatics", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        Engine.Output = Output.Add;
-        Scenes.ServerUrl = Server.Url;
-        Scenes.Register();
+        NewStart(); // on the same data folder
         system = StartRound();
         Assert.Equal(best, Seconds("BestTime"));
         Hold(KeyCode.D, 0.1f);
