@@ -453,7 +453,7 @@ namespace UnityEngine
             for (var t = type; t != null && t != typeof(Object) && t != typeof(Component) && t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || (t == typeof(Behaviour) && f.Name != "_enabled")) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || (t == typeof(Behaviour) && f.Name != "_enabled")) continue;
                     bool engineType = t.Assembly == EngineAssembly;
                     if (engineType || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) yield return f;
                 }
@@ -496,7 +496,7 @@ namespace UnityEngine
             }
             var type = v.GetType();
             // engine classes and the game's [Serializable] values are copied; the rest is shared
-            if (type.Assembly == EngineAssembly ? type.IsValueType : !type.IsSerializable) return v;
+            if (type.Assembly == EngineAssembly ? type.IsValueType : !type.IsDefined(typeof(SerializableAttribute), false)) return v;
             var copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
             map[v] = copy;
             CopyFields(v, copy, map);
