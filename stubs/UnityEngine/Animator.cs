@@ -10,8 +10,6 @@ namespace UnityEngine
         public float length;
     }
 
-    public class RuntimeAnimatorController : Object { }
-
     public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
     public class Animator : Behaviour
@@ -20,9 +18,6 @@ namespace UnityEngine
         internal readonly List<(string key, float seconds, string method)> _events = new List<(string, float, string)>();
         private readonly List<(float due, string method)> _pending = new List<(float, string)>();
         public AnimatorUpdateMode updateMode;
-        public float speed = 1;
-        public RuntimeAnimatorController runtimeAnimatorController;
-        public string CurrentState { get; private set; } = "";
 
         private float Now => updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledTime : Time.time;
 
@@ -36,7 +31,6 @@ namespace UnityEngine
             _parameters[name] = true;
             if (isActiveAndEnabled) Fire(name);
         }
-        public void ResetTrigger(string name) => _parameters[name] = false;
         public void SetBool(string name, bool value)
         {
             bool changed = !GetBool(name).Equals(value);
@@ -54,14 +48,12 @@ namespace UnityEngine
         public float GetFloat(string name) => _parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
         public void Play(string state, int layer = -1, float normalizedTime = 0)
         {
-            CurrentState = state;
             if (isActiveAndEnabled) Fire(state);
         }
 
         internal override void OnActivated()
         {
             _pending.Clear();
-            CurrentState = "";
             Fire("");
         }
 

@@ -13,7 +13,6 @@ namespace UnityEngine
         private static readonly List<GameObject> _roots = new List<GameObject>();
         private static readonly List<(string name, Action build)> _scenes = new List<(string, Action)>();
         private static readonly List<(Object obj, float time)> _destroys = new List<(Object, float)>();
-        private static readonly List<Invocation> _invokes = new List<Invocation>();
         internal static readonly List<AsyncOperation> _loads = new List<AsyncOperation>();
         private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         private static bool _building;
@@ -23,13 +22,6 @@ namespace UnityEngine
         internal static bool InFixedUpdate;
         public static bool QuitRequested;
         public static Action<string> Output = Console.WriteLine;
-
-        private class Invocation
-        {
-            public MonoBehaviour Target;
-            public string Method;
-            public float Time, Repeat;
-        }
 
         public static void Print(string line) => Output(line);
 
@@ -67,7 +59,6 @@ namespace UnityEngine
             _roots.Clear();
             _scenes.Clear();
             _destroys.Clear();
-            _invokes.Clear();
             _loads.Clear();
             _pendingLevel = -1;
             LoadedLevel = -1;
@@ -205,12 +196,6 @@ namespace UnityEngine
             return true;
         }
 
-        internal static object Invoke(MonoBehaviour mb, string name, object arg)
-        {
-            var m = Find(mb.GetType(), name);
-            return m?.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { arg });
-        }
-
         // ---- destroys ----
         internal static void ScheduleDestroy(Object obj, float delay)
         {
@@ -265,13 +250,6 @@ namespace UnityEngine
             go._destroyed = true;
         }
 
-        // ---- Invoke ----
-        internal static void ScheduleInvoke(MonoBehaviour mb, string method, float time, float repeat) =>
-            _invokes.Add(new Invocation { Target = mb, Method = method, Time = Time.time + time, Repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour mb, string method) =>
-            _invokes.RemoveAll(i => i.Target == mb && (method == null || i.Method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) => _invokes.Any(i => i.Target == mb && i.Method == method);
-
         // ---- the frame ----
         public static void Run(float seconds)
         {
@@ -306,13 +284,6 @@ namespace UnityEngine
             }
 
             Send("Update");
-            foreach (var inv in _invokes.Where(i => i.Time <= Time.time).ToList())
-            {
-                if (inv.Repeat >= 0) inv.Time += Math.Max(inv.Repeat, 1e-3f);
-                else _invokes.Remove(inv);
-                if (!inv.Target) _invokes.Remove(inv);
-                else if (inv.Target.gameObject.activeInHierarchy) Call(inv.Target, inv.Method, null, false);
-            }
             RunCoroutines(false);
             foreach (var animator in FindAll<Animator>()) animator.Tick();
             Send("LateUpdate");

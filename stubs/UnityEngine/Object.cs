@@ -6,7 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public class Object
@@ -14,10 +13,8 @@ namespace UnityEngine
         private static int _nextId;
         private readonly int _id = ++_nextId;
         internal bool _destroyed;
-        public HideFlags hideFlags;
         public virtual string name { get; set; }
 
-        public int GetInstanceID() => _id;
         public override string ToString() => name + " (" + GetType().Name + ")";
         public override bool Equals(object o) => o is Object other ? this == other : o == null && !this;
         public override int GetHashCode() => _id;
@@ -33,7 +30,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0) => Engine.ScheduleDestroy(obj, t);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => Engine.DestroyNow(obj);
-        public static void DestroyObject(Object obj, float t = 0) => Destroy(obj, t);
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
@@ -96,7 +92,6 @@ namespace UnityEngine
         public bool activeInHierarchy =>
             _active && !_destroyed && (_transform.parent is null ? !_prefab : _transform.parent.gameObject.activeInHierarchy);
         public bool active { get => activeInHierarchy; set => SetActive(value); }
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -116,16 +111,12 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c._gameObject = this;
             _components.Add(c);
-            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { rc.m_Type0, rc.m_Type1 })
-                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             if (activeInHierarchy) Engine.Awaken(c);
             return c;
         }
 
         public Component GetComponent(Type type) => _components.FirstOrDefault(c => c && type.IsInstanceOfType(c));
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public Component GetComponent(string type) => _components.FirstOrDefault(c => c && c.GetType().Name == type);
         public T[] GetComponents<T>() => _components.Where(c => c && c is T).Cast<T>().ToArray();
         public Component[] GetComponents(Type type) => _components.Where(c => c && type.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -151,12 +142,6 @@ namespace UnityEngine
                 }
             return default;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = _transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
         public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -167,11 +152,6 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + method + " has no receiver!");
         }
         public void SendMessage(string method, SendMessageOptions options) => SendMessage(method, null, options);
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
-            foreach (Transform child in _transform) child.gameObject.BroadcastMessage(method, value, options);
-        }
 
         public static GameObject Find(string name)
         {
@@ -188,10 +168,6 @@ namespace UnityEngine
             }
             return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
     public class Component : Object
@@ -208,12 +184,9 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
             _gameObject.SendMessage(method, value, options);
         public void SendMessage(string method, SendMessageOptions options) => _gameObject.SendMessage(method, null, options);
-        public void BroadcastMessage(string method, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
-            _gameObject.BroadcastMessage(method, value, options);
 
         // Engine-side reactions of built-in components to their object becoming active or not.
         internal virtual void OnActivated() { }
@@ -245,7 +218,6 @@ namespace UnityEngine
     {
         internal bool _awoken, _started;
         internal readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -254,25 +226,14 @@ namespace UnityEngine
             co.Step(null);
             return co;
         }
-        public Coroutine StartCoroutine(string method, object value = null) =>
-            StartCoroutine((IEnumerator)Engine.Invoke(this, method, value));
         public void StopCoroutine(Coroutine co) { if (co != null) { co.Done = true; _coroutines.Remove(co); } }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in _coroutines.Where(c => c.Routine == routine).ToList()) StopCoroutine(c); }
         public void StopAllCoroutines() { foreach (var c in _coroutines.ToList()) StopCoroutine(c); }
 
-        public void Invoke(string method, float time) => Engine.ScheduleInvoke(this, method, time, -1);
-        public void InvokeRepeating(string method, float time, float repeat) => Engine.ScheduleInvoke(this, method, time, repeat);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string method) => Engine.CancelInvoke(this, method);
-        public bool IsInvoking(string method) => Engine.IsInvoking(this, method);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Routine;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal object Waiting;
         internal bool Done;
@@ -280,7 +241,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Routine = routine;
             _stack.Push(routine);
         }
 
@@ -293,7 +253,6 @@ namespace UnityEngine
                 case WaitForSeconds w: return !endOfFrame && Time.time >= w.Until;
                 case Coroutine c: return !endOfFrame && c.Done;
                 case AsyncOperation op: return !endOfFrame && op.isDone;
-                case CustomYieldInstruction cy: return !endOfFrame && !cy.keepWaiting;
                 default: return !endOfFrame;
             }
         }

@@ -13,18 +13,13 @@ namespace UnityEngine
         private static float _time, _unscaled, _delta, _unscaledDelta;
         public static float timeScale = 1;
         public static float fixedDeltaTime = 0.02f;
-        public static int frameCount { get; private set; }
         public static float time => _time;
         public static float deltaTime => Engine.InFixedUpdate ? fixedDeltaTime : _delta;
         public static float unscaledDeltaTime => _unscaledDelta;
         public static float unscaledTime => _unscaled;
-        public static float realtimeSinceStartup => _unscaled;
-        public static float timeSinceLevelLoad => _time;
-        public static float fixedTime => _time;
 
         internal static void Advance(float dt)
         {
-            frameCount++;
             _unscaledDelta = dt;
             _unscaled += dt;
             _delta = dt * timeScale;
@@ -35,7 +30,6 @@ namespace UnityEngine
         {
             _time = _unscaled = _delta = _unscaledDelta = 0;
             timeScale = 1;
-            frameCount = 0;
         }
     }
 
@@ -47,7 +41,7 @@ namespace UnityEngine
     public struct Touch
     {
         public int fingerId;
-        public Vector2 position, deltaPosition;
+        public Vector2 position;
         public TouchPhase phase;
     }
 
@@ -57,13 +51,8 @@ namespace UnityEngine
         public static Touch[] touches = new Touch[0];
         public static DeviceOrientation deviceOrientation = DeviceOrientation.LandscapeLeft;
         public static int touchCount => touches.Length;
-        public static Vector3 mousePosition;
         public static bool GetKey(KeyCode key) => _held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => _before.Contains(key) && !_held.Contains(key);
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static Touch GetTouch(int i) => touches[i];
         internal static void SetKey(KeyCode key, bool down) { if (down) _held.Add(key); else { _held.Remove(key); _before.Remove(key); } }
 
         internal static void BeginFrame()
@@ -94,7 +83,6 @@ namespace UnityEngine
         public static int width = 1280, height = 720;
         public static ScreenOrientation orientation = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        public static float dpi => 160;
     }
 
     public static class SystemInfo
@@ -103,8 +91,6 @@ namespace UnityEngine
         public static string deviceUniqueIdentifier =>
             Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(
                 System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + Application.persistentDataPath))).ToLowerInvariant();
-        public static string deviceModel => "Stand-in phone";
-        public static string operatingSystem => Environment.OSVersion.ToString();
     }
 
     public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer, WindowsEditor }
@@ -123,9 +109,6 @@ namespace UnityEngine
             }
         }
         public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => true;
-        public static int targetFrameRate = -1;
         public static int loadedLevel => Engine.LoadedLevel;
         public static string loadedLevelName => Engine.SceneName(Engine.LoadedLevel);
         public static void LoadLevel(int index) => Engine.RequestLoad(index);
@@ -199,26 +182,13 @@ namespace UnityEngine
     {
         public static bool isDebugBuild = true;
         public static void Log(object message) => Engine.Print(message?.ToString());
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Engine.Print("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Engine.Print("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) =>
             Engine.Print(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace?.Split('\n').FirstOrDefault()?.Trim());
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float duration = 0) { }
-        public static void Assert(bool condition, string message = null) { if (!condition) LogError("Assertion failed: " + message); }
     }
 
     public class YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : System.Collections.IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
 
     public sealed class WaitForSeconds : YieldInstruction
     {
@@ -228,7 +198,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public class AsyncOperation : YieldInstruction
     {
@@ -236,7 +205,6 @@ namespace UnityEngine
         public bool allowSceneActivation = true;
         public float progress { get; internal set; }
         public bool isDone { get; private set; }
-        public int priority;
         internal void Complete()
         {
             progress = 1;
@@ -247,20 +215,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TextAreaAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class RequireComponent : Attribute
-    {
-        public Type m_Type0, m_Type1;
-        public RequireComponent(Type type) { m_Type0 = type; }
-        public RequireComponent(Type type, Type type1) { m_Type0 = type; m_Type1 = type1; }
-    }
 }
 
 namespace UnityEngine.Events
@@ -274,15 +228,12 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> Listeners = new List<Delegate>();
-        public void RemoveAllListeners() => Listeners.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Listeners.Add(call);
-        public void RemoveListener(UnityAction call) => Listeners.Remove(call);
         public void Invoke() { foreach (var d in Listeners.ToArray()) ((UnityAction)d)(); }
     }
 
@@ -290,7 +241,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Listeners.Remove(call);
         public void Invoke(T0 arg0) { foreach (var d in Listeners.ToArray()) ((UnityAction<T0>)d)(arg0); }
     }
 }
