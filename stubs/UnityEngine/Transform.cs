@@ -85,7 +85,6 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
-        public Vector3 right => rotation * Vector3.right;
 
         public Matrix4x4 localToWorldMatrix =>
             _parent == null ? Matrix4x4.TRS(localPosition, localRotation, localScale)
