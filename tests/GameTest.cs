@@ -72,9 +72,10 @@ public abstract class GameTest : IDisposable
         if (!(v is IEnumerable e) || v is string || !v.GetType().IsGenericType) return v;
         var copy = into ?? Activator.CreateInstance(v.GetType());
         copy.GetType().GetMethod("Clear").Invoke(copy, null);
-        var add = copy.GetType().GetMethod("Add", copy.GetType().GetGenericArguments());
-        foreach (var x in e.Cast<object>().ToList())
-            add.Invoke(copy, x.GetType().Name.StartsWith("KeyValuePair") ? new[] { x.GetType().GetProperty("Key").GetValue(x), x.GetType().GetProperty("Value").GetValue(x) } : new[] { x });
+        if (copy is IDictionary d)
+            foreach (DictionaryEntry x in (IDictionary)v) d[x.Key] = x.Value;
+        else
+            foreach (var x in e) copy.GetType().GetMethod("Add").Invoke(copy, new[] { x });
         return copy;
     }
 
