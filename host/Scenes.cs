@@ -18,6 +18,7 @@ public static class Scenes
     public static void Register()
     {
         Mixer = new AudioMixer("Mixer", "Master", "Master/Music", "Master/Sound");
+        _click = Clip("click");
         Engine.RegisterScene("logo", Logo);
         Engine.RegisterScene("test", Test);
         Engine.RegisterScene("shop", () =>
@@ -58,7 +59,6 @@ public static class Scenes
         PointServer();
         // the project's layer matrix: fish do not hit fish
         Physics2D.IgnoreLayerCollision(FishLayer, FishLayer);
-        _click = Clip("click");
 
         // managers, first so that they start first
         new GameObject("AudioMixer").AddComponent<SFAudioMixer>().audioMixer = Mixer;
@@ -374,7 +374,7 @@ public static class Scenes
     }
 
     // ---- parts ----
-    static void Paperdoll(Transform parent)
+    internal static void Paperdoll(Transform parent)
     {
         SFPaperdoll doll = Go("Gfx", parent).AddComponent<SFPaperdoll>();
         Sprite("Shell", doll.transform);
@@ -421,7 +421,7 @@ public static class Scenes
         return go.transform;
     }
 
-    static GameObject Go(string name, Transform parent, float x = 0, float y = 0)
+    internal static GameObject Go(string name, Transform parent, float x = 0, float y = 0)
     {
         GameObject go = new GameObject(name);
         go.transform.SetParent(parent, false);
@@ -446,14 +446,14 @@ public static class Scenes
         return go;
     }
 
-    static Text Label(string name, Transform parent, string text)
+    internal static Text Label(string name, Transform parent, string text)
     {
         Text label = Ui(name, parent).AddComponent<Text>();
         label.text = text;
         return label;
     }
 
-    static Button Btn(string name, Transform parent, UnityAction onClick, bool clickSound = true)
+    internal static Button Btn(string name, Transform parent, UnityAction onClick, bool clickSound = true)
     {
         GameObject go = Ui(name, parent);
         go.AddComponent<Image>().sprite = Art(name);

@@ -49,48 +49,48 @@ public static class ShopScene
 
         // the coins bar and the not-enough-coins panel over every page
         var hud = Canvas(null, "StoreHud");
-        var coinsText = Label(Rect(hud, "CoinsBar", new Vector2(200, 50)), "CoinsText", "0");
+        var coinsText = Scenes.Label("CoinsText", Rect(hud, "CoinsBar", new Vector2(200, 50)), "0");
         store.CoinTextFields = new[] { coinsText };
         var notEnough = Panel(hud, "NotEnoughCoins");
-        Label(notEnough, "NotEnoughCoinsText", "You don't have enough coins!");
-        AddButton(notEnough, "NotEnoughCoinsFreeCoinsButton", () => store.OnGetFreeCoinsClicked(true));
-        AddButton(notEnough, "NotEnoughCoinsCloseButton", store.OnNotEnoughCoinsBackButtonClicked);
+        Scenes.Label("NotEnoughCoinsText", notEnough, "You don't have enough coins!");
+        Scenes.Btn("NotEnoughCoinsFreeCoinsButton", notEnough, () => store.OnGetFreeCoinsClicked(true), false);
+        Scenes.Btn("NotEnoughCoinsCloseButton", notEnough, store.OnNotEnoughCoinsBackButtonClicked, false);
         notEnough.gameObject.SetActive(false);
         store.TheNotEnoughCoins = notEnough.gameObject;
 
         // main page: the ways to the other pages
         var main = Canvas(store.MainPage.transform, "MainCanvas");
-        ClickSound(AddButton(main, "ShopButton", store.OnShopButtonClicked));
-        ClickSound(AddButton(main, "UpgradesButton", store.OnUpgradeButtonClicked));
-        ClickSound(AddButton(main, "FreeCoinsButton", () => store.OnGetFreeCoinsClicked(true)));
+        Scenes.Btn("ShopButton", main, store.OnShopButtonClicked);
+        Scenes.Btn("UpgradesButton", main, store.OnUpgradeButtonClicked);
+        Scenes.Btn("FreeCoinsButton", main, () => store.OnGetFreeCoinsClicked(true));
         // the free-coins list first, then swapped to the coin packs: buy coins shows the packs whatever was shown last
-        var buyCoins = AddButton(main, "BuyCoinsButton", () => store.OnGetFreeCoinsClicked(true));
+        var buyCoins = Scenes.Btn("BuyCoinsButton", main, () => store.OnGetFreeCoinsClicked(true));
         buyCoins.onClick.AddListener(() => store.OnBuyCoinsClicked(false));
-        ClickSound(buyCoins);
-        ClickSound(AddButton(main, "ExitButton", store.OnExitButtonClicked));
+        Scenes.Btn("ExitButton", main, store.OnExitButtonClicked);
 
         // offers page: the free coins (offers) and the coin packs, swapped by the button shown with each
         var offers = Canvas(store.OffersPage.transform, "OffersCanvas");
         var freeCoins = Panel(offers, "FreeCoinsList");
-        Label(freeCoins, "FreeCoinsText", "Install and open an app to earn free coins!");
+        Scenes.Label("FreeCoinsText", freeCoins, "Install and open an app to earn free coins!");
         var packs = BuildShopList(offers, "CoinPacksList", ShopCatalog.Categories(shopManager.transform, "currency_packs"), notEnough, false, false);
         packs.gameObject.SetActive(false);
-        var toPacks = AddButton(offers, "ToCoinPacksButton", () => store.OnBuyCoinsClicked(false));
-        var toFreeCoins = AddButton(offers, "ToFreeCoinsButton", () => store.OnGetFreeCoinsClicked(false));
+        var toPacks = Scenes.Btn("ToCoinPacksButton", offers, () => store.OnBuyCoinsClicked(false), false);
+        var toFreeCoins = Scenes.Btn("ToFreeCoinsButton", offers, () => store.OnGetFreeCoinsClicked(false), false);
         toFreeCoins.gameObject.SetActive(false);
-        AddButton(offers, "OffersBackButton", store.OnBackButtonClicked);
+        Scenes.Btn("OffersBackButton", offers, store.OnBackButtonClicked, false);
         store.OffersPage.ItemLists = new[] { freeCoins.gameObject, packs.gameObject };
         store.OffersPage.Buttons = new[] { toPacks.gameObject, toFreeCoins.gameObject };
 
         // shop page: the apparel and the turtle wearing it
         var shop = Canvas(store.ShopPage.transform, "ShopCanvas");
         BuildShopList(shop, "ApparelList", ShopCatalog.Categories(shopManager.transform, "hats", "costumes", "shoes"), notEnough, true, true);
-        AddButton(shop, "ShopBackButton", store.OnBackButtonClicked);
-        Turtle(store.ShopPage.transform);
+        Scenes.Btn("ShopBackButton", shop, store.OnBackButtonClicked, false);
+        // the turtle on the shop page, wearing its apparel
+        Scenes.Paperdoll(Scenes.Go("Turtle", store.ShopPage.transform, 4, -1).transform);
 
         var upgrade = Canvas(store.UpgradePage.transform, "UpgradeCanvas");
         BuildShopList(upgrade, "UpgradesList", ShopCatalog.Categories(shopManager.transform, "upgrades"), notEnough, true, true);
-        AddButton(upgrade, "UpgradesBackButton", store.OnBackButtonClicked);
+        Scenes.Btn("UpgradesBackButton", upgrade, store.OnBackButtonClicked, false);
     }
 
     // A scroll list of the given categories' items (SFShopList, SFExpandableList), with its row and category header
@@ -113,7 +113,7 @@ public static class ShopScene
         list._handleShopInitialization = handleShopInitialization;
         list.ShopItemElementPrefab = Row();
         var header = Rect(null, "CategoryHeader", new Vector2(600, 50));
-        Label(header, "CategoryName", "");
+        Scenes.Label("CategoryName", header, "");
         list.ShopCategoryPrefab = (RectTransform)Engine.MarkPrefab(header.gameObject).transform;
 
         if (withPreview)
@@ -134,40 +134,17 @@ public static class ShopScene
         var row = Rect(null, "ShopItemElement", new Vector2(600, 120));
         row.gameObject.AddComponent<Image>();
         row.gameObject.AddComponent<Animator>();
-        Label(row, "TitleText", "");
-        Label(row, "DescriptionText", "");
-        Label(row, "PriceText", "");
+        Scenes.Label("TitleText", row, "");
+        Scenes.Label("DescriptionText", row, "");
+        Scenes.Label("PriceText", row, "");
         Rect(row, "CoinIcon", new Vector2(32, 32)).gameObject.AddComponent<Image>();
-        AddButton(row, "BuyButton", null);
-        AddButton(row, "EquipButton", null);
-        AddButton(row, "UnequipButton", null);
-        AddButton(row, "UpgradeButton", null);
+        Scenes.Btn("BuyButton", row, null, false);
+        Scenes.Btn("EquipButton", row, null, false);
+        Scenes.Btn("UnequipButton", row, null, false);
+        Scenes.Btn("UpgradeButton", row, null, false);
         var element = row.gameObject.AddComponent<SFShopItemElement>();
         Engine.MarkPrefab(row.gameObject);
         return element;
-    }
-
-    // The turtle on the shop page, with its default hat and shoes and the slot a costume goes in.
-    static void Turtle(Transform parent)
-    {
-        var turtle = new GameObject("Turtle");
-        turtle.transform.SetParent(parent, false);
-        turtle.transform.localPosition = new Vector3(4, -1, 0);
-        var paperdoll = turtle.AddComponent<SFPaperdoll>();
-        Part(turtle.transform, "Body", Vector3.zero);
-        paperdoll.DefaultHat = Part(turtle.transform, "Hat", new Vector3(0, 1.2f, 0));
-        paperdoll.DefaultLeftShoe = Part(turtle.transform, "LeftShoe", new Vector3(-0.5f, -1.2f, 0));
-        paperdoll.DefaultRightShoe = Part(turtle.transform, "RightShoe", new Vector3(0.5f, -1.2f, 0));
-        paperdoll.CostumeSlot = Part(turtle.transform, "CostumeSlot", Vector3.zero);
-    }
-
-    static Transform Part(Transform parent, string name, Vector3 position)
-    {
-        var part = new GameObject(name);
-        part.transform.SetParent(parent, false);
-        part.transform.localPosition = position;
-        part.AddComponent<SpriteRenderer>();
-        return part.transform;
     }
 
     static SFBaitStorePage Page(Transform parent, string name, Vector3 position, Color color)
@@ -204,29 +181,5 @@ public static class ShopScene
         var panel = Rect(parent, name, new Vector2(500, 300));
         panel.gameObject.AddComponent<Image>();
         return panel;
-    }
-
-    static Text Label(Transform parent, string name, string text)
-    {
-        var label = Rect(parent, name, new Vector2(300, 40)).gameObject.AddComponent<Text>();
-        label.text = text;
-        return label;
-    }
-
-    static Button AddButton(Transform parent, string name, UnityAction onClick)
-    {
-        var rect = Rect(parent, name, new Vector2(160, 60));
-        rect.gameObject.AddComponent<Image>();
-        var button = rect.gameObject.AddComponent<Button>();
-        if (onClick != null)
-        {
-            button.onClick.AddListener(onClick);
-        }
-        return button;
-    }
-
-    static void ClickSound(Button button)
-    {
-        button.gameObject.AddComponent<SFButtonClickSound>().ClickSound = AudioClip.Create("click", 4410, 1, 44100, false);
     }
 }
