@@ -79,6 +79,21 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void AfterASceneReloadTheRowShowsTheStoredPriceThatIsTaken()
+    {
+        Load("test");
+        Engine.Run(0.1f);
+        NewStart();
+        Load("test");
+        Manager.AddCoins(300);
+        Load("shop");
+        Click("ShopButton");
+        Assert.Equal("250", RowText("pirate_hat", "PriceText"));
+        Click("pirate_hat/BuyButton");
+        Assert.Equal(50, Coins);
+    }
+
+    [Fact]
     public void ApparelIsWornOneAtATimeInItsCategoryAndAgainAfterARestart()
     {
         OpenShop(1000);

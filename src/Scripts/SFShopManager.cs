@@ -94,6 +94,7 @@ public class SFShopManager : MonoBehaviour, IStoreAssets
                     }
 
                     shopItem.SetSoomlaPurchableVirtualItem(virtualGood);
+                    shopItem.Cost = ((PurchaseWithVirtualItem)virtualGood.PurchaseType).Amount;
                     _idToShopItems.Add(shopItem.Id, shopItem);
                 }
 
