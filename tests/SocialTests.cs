@@ -83,7 +83,7 @@ public class SocialTests : GameTest
     [Fact]
     public void LeaderboardsAuthenticateAndShowTheBestTimeInMilliseconds()
     {
-        KeyValueStorage.SetValue("BestTime", "61.5");
+        KeyValueStorage.SetValue("BestTime", "32.1");
         LoseRound();
         PlayGamesPlatform.AuthenticationFails = true;
         Click("LeaderBoardsButton");
@@ -92,7 +92,7 @@ public class SocialTests : GameTest
         Assert.DoesNotContain(Output, l => l.StartsWith("Leaderboard"));
         PlayGamesPlatform.AuthenticationFails = false;
         Click("LeaderBoardsButton");
-        Assert.Contains("Leaderboard LEADERBOARD_BEST_TIME: 61500", Output);
+        Assert.Contains("Leaderboard LEADERBOARD_BEST_TIME: 32100", Output);
     }
 
     [Fact]
@@ -113,6 +113,11 @@ public class SocialTests : GameTest
         Texture2D png = new Texture2D(0, 0);
         png.LoadImage(File.ReadAllBytes(post.FileName));
         Assert.Equal(new[] { 200, 200 }, new[] { png.width, png.height });
+
+        // after a reload of `test`, the scene's own social manager is a destroyed duplicate: the photo goes through the survivor
+        Load("test");
+        Object.FindObjectOfType<SFPhotoManager>().TakeInGamePhoto(true);
+        Assert.Equal(2, SoomlaProfile.Posts.Count);
     }
 
     [Fact]

@@ -47,6 +47,7 @@ public class SFPhotoManager : MonoBehaviour
 		byte[] bytes = File.ReadAllBytes(imageFullPath);
 		Texture2D texture = new Texture2D(0, 0, TextureFormat.ARGB32, false);
 		texture.LoadImage(bytes);
+		if (!SocialManager) SocialManager = FindObjectOfType<SFSocialManager>();
 		SocialManager.PostImage(Provider.FACEBOOK, "My current cool look", imageFullPath, texture, string.Empty, null);
 	}
 
@@ -84,6 +85,7 @@ public class SFPhotoManager : MonoBehaviour
 		dataPath = Application.persistentDataPath + "/" + fileName;
 		File.WriteAllBytes(dataPath, bytes);
 
+		if (!SocialManager) SocialManager = FindObjectOfType<SFSocialManager>();
 		SocialManager.FacebookLoggedInHandler = OnFacebookLoggedIn;
 		SocialManager.PostImage(Provider.FACEBOOK, "My current cool look", dataPath, destinationTexture, string.Empty, null);
 	}

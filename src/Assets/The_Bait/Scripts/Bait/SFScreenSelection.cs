@@ -185,7 +185,7 @@ public class SFScreenSelection : MonoBehaviour
 	{
 		float bestTime = @global.GetBestTime();
 		_socialManager.SetDefaultLeaderBoardUI(@global.GetServerParams().LeaderBoardId);
-		_socialManager.PostScore((long) (bestTime * 1000), @global.GetServerParams().LeaderBoardId);
+		_socialManager.PostScore((long) Mathf.Round(bestTime * 1000), @global.GetServerParams().LeaderBoardId);
 		_socialManager.ShowLeaderBoardUI();
 	}
 
