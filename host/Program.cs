@@ -5,6 +5,8 @@ using UnityEngine;
 
 public static class Program
 {
+    static CyvaFenServer _server;
+
     public static int Main(string[] args)
     {
         bool log = Array.IndexOf(args, "--log") >= 0;
@@ -23,9 +25,9 @@ public static class Program
                 Console.WriteLine(line);
             }
         };
-        CyvaFenServer server = new CyvaFenServer();
-        server.Start();
-        Scenes.ServerUrl = server.Url;
+        _server = new CyvaFenServer();
+        _server.Start();
+        Scenes.ServerUrl = _server.Url;
         Scenes.Register();
         Engine.LoadScene(0);
         Show();
@@ -44,7 +46,7 @@ public static class Program
             }
             if (!Command(w))
             {
-                Console.WriteLine("commands: wait S, hold KEY S, press KEY, click NAME, drag NAME DY, install PKG, open PKG, quit");
+                Console.WriteLine("commands: wait S, hold KEY S, press KEY, click NAME, drag NAME DY, install PKG, open PKG, credit N, quit");
                 continue;
             }
             if (!Engine.QuitRequested)
@@ -56,7 +58,7 @@ public static class Program
         {
             Console.WriteLine("The game called Application.Quit(): the host ends.");
         }
-        server.Stop();
+        _server.Stop();
         return 0;
     }
 
@@ -89,6 +91,10 @@ public static class Program
                     return true;
                 case "open2":
                     Phone.Open(w[1]);
+                    return true;
+                case "credit2":
+                    // the offer network credits this device, as it would once the offer's app is used
+                    _server.AddCredits(SystemInfo.deviceUniqueIdentifier, int.Parse(w[1]));
                     return true;
             }
         }

@@ -72,6 +72,11 @@ public static class ShopScene
         var offers = Canvas(store.OffersPage.transform, "OffersCanvas");
         var freeCoins = Panel(offers, "FreeCoinsList");
         Scenes.Label("FreeCoinsText", freeCoins, "Install and open an app to earn free coins!");
+        // a row per offer, named after its app's package
+        var offerRow = Scenes.Btn("OfferElement", null, null);
+        Scenes.Label("OfferText", offerRow.transform, "");
+        Engine.MarkPrefab(offerRow.gameObject);
+        freeCoins.gameObject.AddComponent<SFOfferList>().OfferElementPrefab = offerRow;
         var packs = BuildShopList(offers, "CoinPacksList", ShopCatalog.Categories(shopManager.transform, "currency_packs"), notEnough, false, false);
         packs.gameObject.SetActive(false);
         var toPacks = Scenes.Btn("ToCoinPacksButton", offers, () => store.OnBuyCoinsClicked(false), false);

@@ -1,8 +1,9 @@
-// Issue 6 through the `test` scene's offer manager, the phone stand-in and the server stand-in.
+// Issues 6 and 11 through the scenes' offer manager, the bait store's offer list, the phone stand-in and the server stand-in.
 using System;
 using System.Linq;
 using Soomla;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class OfferTests : GameTest
@@ -61,17 +62,11 @@ public class OfferTests : GameTest
     }
 
     [Fact]
-    public void ClickingAnOfferStartsItStoresItAndOpensTheStoreEvenWhenTheUrlDoesNotResolve()
+    public void ClickingAnAppAgainReplacesItsPendingOfferAndAnUnresolvedUrlIsOpenedAllTheSame()
     {
         StartGame();
         Take(FishFarm);
         string click = Stored("ClickID");
-        Assert.Matches("^[0-9]+$", click);
-        var start = Server.Received("startprocess").Single()["Data"];
-        Assert.Equal(("101", click), ((string)start["OfferId"], (string)start["ClickId"]));
-        Assert.Contains("OpenURL: market://details?id=" + FishFarm + "&referrer=clickid%3D" + click + "%26deviceid%3D" + Device + "%26gameid%3Dthe_bait", Output);
-        Assert.Equal(FishFarm, Stored("PackageName"));
-        Assert.Equal(new[] { "OfferClicked" }, Recorded);
 
         // the same app again replaces its pending offer
         Take(FishFarm);
@@ -89,10 +84,23 @@ public class OfferTests : GameTest
     }
 
     [Fact]
-    public void InstalledThenOpenedChangesThePendingOfferAndPaysTheRewardOnce()
+    public void AnOfferClickedInTheListIsStartedAndOnceOpenedPaidOnceAndItsRowIsGone()
     {
-        StartGame();
-        Take(FishFarm);
+        Load("shop");
+        Engine.Run(0.1f);
+        Click("FreeCoinsButton");
+        Engine.Run(1.7f);
+        Assert.Equal(new[] { FishFarm, ReefRun, ShellShock }, Find("FreeCoinsList").GetComponentsInChildren<Button>().Select(b => b.name));
+        Assert.Equal("Fish Farm +150", Find(FishFarm).GetComponentInChildren<Text>().text);
+        Click(FishFarm);
+        Engine.Frame();
+        string click = Stored("ClickID");
+        Assert.Matches("^[0-9]+$", click);
+        var start = Server.Received("startprocess").Single()["Data"];
+        Assert.Equal(("101", click), ((string)start["OfferId"], (string)start["ClickId"]));
+        Assert.Contains("OpenURL: market://details?id=" + FishFarm + "&referrer=clickid%3D" + click + "%26deviceid%3D" + Device + "%26gameid%3Dthe_bait", Output);
+        Assert.Equal(FishFarm, Stored("PackageName"));
+
         long clicked = long.Parse(Stored("Timestamp"));
         Phone.Install(FishFarm);
         Assert.Equal("1", Stored("State"));
@@ -105,6 +113,7 @@ public class OfferTests : GameTest
         Assert.Equal("2", Stored("State"));
         Assert.True(long.Parse(Stored("Timestamp")) > installed);
         Assert.Equal(150, Coins);
+        Assert.Null(Find(FishFarm));
         var postback = Server.Received("clientpostback").Single()["Data"];
         Assert.Equal((Stored("ClickID"), "101"), ((string)postback["ClickId"], (string)postback["OfferId"]));
         Assert.Equal(new[] { "OfferClicked", "Offerinstalled", "OfferOpened" }, Recorded);
