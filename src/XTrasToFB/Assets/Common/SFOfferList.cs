@@ -20,12 +20,11 @@ public class SFOfferList : MonoBehaviour
     {
         foreach (SFOffer offer in _offerManager.Offers)
         {
-            SFOffer clickedOffer = offer;
             Button offerElement = Instantiate(OfferElementPrefab);
             offerElement.name = offer.PackageName;
             offerElement.transform.SetParent(transform, false);
             offerElement.GetComponentInChildren<Text>().text = offer.AppTitle + " +" + offer.Reward;
-            offerElement.onClick.AddListener(() => _offerManager.ClickOffer(clickedOffer));
+            offerElement.onClick.AddListener(() => _offerManager.ClickOffer(offer));
         }
     }
 
