@@ -73,8 +73,9 @@ public static class Program
                     return true;
                 case "hold3":
                     KeyCode key = Enum.Parse<KeyCode>(w[1], true);
+                    float seconds = Number(w[2]);
                     Engine.SetKey(key, true);
-                    Engine.Run(Number(w[2]));
+                    Engine.Run(seconds);
                     Engine.SetKey(key, false);
                     return true;
                 case "press2":
@@ -102,6 +103,9 @@ public static class Program
         {
         }
         catch (FormatException)
+        {
+        }
+        catch (OverflowException)
         {
         }
         return false;

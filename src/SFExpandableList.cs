@@ -133,6 +133,11 @@ public class SFExpandableList : MonoBehaviour
 	
 	private void EnsureVisible()
     {
+		if (_expandedElement == null)
+		{
+			return; // contracted before the expansion finished
+		}
+
 		if (ElementExpandedFinishedHandler != null)
         {
             ElementExpandedFinishedHandler.Invoke(_expandedElement);

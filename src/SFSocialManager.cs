@@ -20,6 +20,8 @@ public class SFSocialManager : MonoBehaviour
 	    new SFProviderState() {Provider = Provider.GOOGLE}
 	}; 
 	
+	private System.Collections.Generic.List<CanvasGroup> _addedGroups = new System.Collections.Generic.List<CanvasGroup>();
+	
 	
 	public void Awake()
     {
@@ -159,6 +161,7 @@ public class SFSocialManager : MonoBehaviour
 		BlockInput(false);
 		SFProviderState state = GetProviderState(provider);
 		state.CachedStory = null; // forget about the story, sory.
+		state.CachedPhoto = null;
 	}
 	
 	#region Posting Stories
@@ -273,13 +276,17 @@ public class SFSocialManager : MonoBehaviour
 				if (group == null)
 				{
 					group = canvas.gameObject.AddComponent<CanvasGroup>();
+					_addedGroups.Add(group);
 				}
 				group.interactable = false;
 			}
 			else if (group != null)
 			{
 				group.interactable = true;
-				Destroy(group);
+				if (_addedGroups.Remove(group))
+				{
+					Destroy(group);
+				}
 			}
 		}
 	}

@@ -13,6 +13,7 @@ public class SFStatisticsManager : MonoBehaviour
 {
 	private float _lastPushTime;
 	private bool _pushing;
+	private int _pushedActions;
 	
 	private static SFStatisticsManager _instance = null;
 	public static SFStatisticsManager GetInstance() {return _instance;}
@@ -80,6 +81,7 @@ public class SFStatisticsManager : MonoBehaviour
 		}
 		
 		_pushing = true;
+		_pushedActions = numActions;
 		
 		List<JSONObject> actions = new List<JSONObject>();
 		for (int q=0; q < numActions; q++)
@@ -117,7 +119,19 @@ public class SFStatisticsManager : MonoBehaviour
 	private void OnPushCompleted()
 	{
 		int numActions = PlayerPrefs.GetInt("NumActions");
-		for (int q=0; q < numActions; q++)
+		// actions recorded while the push was under way were not sent: they move to the front
+		for (int q=_pushedActions; q < numActions; q++)
+		{
+			int p = q - _pushedActions;
+			PlayerPrefs.SetString("ActionType" + p, PlayerPrefs.GetString("ActionType" + q));
+			PlayerPrefs.SetFloat("TotalTime" + p, PlayerPrefs.GetFloat("TotalTime" + q));
+			PlayerPrefs.SetFloat("TotalTimePlaying" + p, PlayerPrefs.GetFloat("TotalTimePlaying" + q));
+			PlayerPrefs.SetString("TimeStamp" + p, PlayerPrefs.GetString("TimeStamp" + q));
+			PlayerPrefs.SetString("ActionDataString1" + p, PlayerPrefs.GetString("ActionDataString1" + q));
+			PlayerPrefs.SetInt("ActionDataInt1" + p, PlayerPrefs.GetInt("ActionDataInt1" + q));
+			PlayerPrefs.SetFloat("ActionDataFloat1" + p, PlayerPrefs.GetFloat("ActionDataFloat1" + q));
+		}
+		for (int q=numActions - _pushedActions; q < numActions; q++)
 		{
 		    PlayerPrefs.DeleteKey("ActionType" + q);
 			
@@ -130,6 +144,6 @@ public class SFStatisticsManager : MonoBehaviour
 			PlayerPrefs.DeleteKey("ActionDataInt1" + q);
 			PlayerPrefs.DeleteKey("ActionDataFloat1" + q);
 		}
-		PlayerPrefs.SetInt("NumActions", 0);
+		PlayerPrefs.SetInt("NumActions", numActions - _pushedActions);
 	}
 }

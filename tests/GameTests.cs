@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -75,6 +76,10 @@ public class GameTests : GameTest
         Assert.Contains("Coin(Clone)", seen);
         Assert.Contains("Shark(Clone)", seen);
         Assert.InRange(Seconds("Timer"), 16.2f, 16.4f);
+
+        // the host's hold with a duration that is no number holds nothing
+        Assert.False((bool)typeof(Program).GetMethod("Command", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new[] { "hold", "D", "x" } }));
+        Assert.False(Input.GetKey(KeyCode.D));
     }
 
     [Fact]

@@ -252,10 +252,25 @@ public class LibraryTests : GameTest
         Vector3[] seen = Enumerable.Range(0, 50).Select(i => { Engine.Frame(); return shaker.transform.position - start; }).ToArray();
         Assert.All(seen, d => Assert.True(Mathf.Abs(d.x) <= 0.5f && Mathf.Abs(d.x - d.y) < 1e-5f && d.z == 0));
         Assert.True(seen.Distinct().Count() > 40);
-        Engine.Run(1);
-        Vector3 still = shaker.transform.position;
+        shaker.DoShake();   // again while shaking: around the same start
+        Engine.Run(1.1f);
+        Assert.Equal(start, shaker.transform.position);
         Engine.Run(0.5f);
-        Assert.Equal(still, shaker.transform.position);
+        Assert.Equal(start, shaker.transform.position);
+    }
+
+    [Fact]
+    public void LineCreatorBuildsAStripForItsPoints()
+    {
+        SFLineCreator line = new GameObject("Line").AddComponent<SFLineCreator>();
+        Func<int, SFLinePoint[]> points = n => Enumerable.Range(0, n).Select(i => new SFLinePoint { Pos = new Vector3(i, 0, 0) }).ToArray();
+        line.Points = points(3);
+        line.UpdateMesh();
+        line.Points = points(4);
+        line.UpdateMesh();
+        Mesh mesh = line.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal((8, 8, 18), (mesh.vertexCount, mesh.uv.Length, mesh.triangles.Length));
+        Assert.Equal(new Vector3(3, 0.05f, 0), mesh.vertices[7]);
     }
 
     [Fact]
@@ -303,9 +318,9 @@ public class LibraryTests : GameTest
         Assert.Equal(24, salt.Length);
         Assert.NotEqual(salt, SFPasswordHash.CreateSalt());
         string[] parts = SFPasswordHash.CreateHash(salt, "turtle").Split(':');
-        Assert.Equal("1000", parts[0]);
+        Assert.Equal("1300000", parts[0]);
         Assert.Equal(salt, Convert.FromBase64String(parts[1]));
-        Assert.Equal(Rfc2898DeriveBytes.Pbkdf2("turtle", salt, 1000, HashAlgorithmName.SHA1, 24), Convert.FromBase64String(parts[2]));
+        Assert.Equal(Rfc2898DeriveBytes.Pbkdf2("turtle", salt, 1300000, HashAlgorithmName.SHA1, 24), Convert.FromBase64String(parts[2]));
     }
 
     [Fact]
@@ -330,6 +345,10 @@ public class LibraryTests : GameTest
         log("apple pie");
         error("pear");
         Assert.Equal(new[] { "shown", "apple pie" }, Output.Select(l => Regex.Match(l, "<b>  (.*)</b>").Groups[1].Value));
+        Output.Clear();
+        configure(false, true, new[] { "no file" });
+        log.Method.Invoke(null, new object[] { "no file" });   // its caller, the runtime's reflection, has no file name
+        Assert.Contains("  no file</b>", Assert.Single(Output));
     }
 
     [Fact]

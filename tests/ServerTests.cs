@@ -7,6 +7,21 @@ using Xunit;
 
 public class ServerTests : GameTest
 {
+    // records an action in the frame whose Update sent the statistics, before the server's answer is handled
+    class Recorder : MonoBehaviour
+    {
+        public System.Func<bool> Sent;
+
+        void Update()
+        {
+            if (Sent())
+            {
+                SFStatisticsManager.GetInstance().RecordAction("Retry", "while the push is answered");
+                Destroy(this);
+            }
+        }
+    }
+
     static SFCyvaFenServer Client => SFCyvaFenServer.GetInstance();
     static SFShopManager Manager => Object.FindObjectOfType<SFShopManager>();
     static string Device => SystemInfo.deviceUniqueIdentifier;
@@ -88,13 +103,15 @@ public class ServerTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("NumActions"));
 
         Server.Refuse = false;
+        new GameObject("Recorder").AddComponent<Recorder>().Sent = () => Server.Actions(Device).Count > 0;
         Engine.Run(10f);
         JsonNode action = Assert.Single(Server.Actions(Device));
         Assert.Equal("Buy", (string)action["ActionType"]);
         Assert.Equal("pirate_hat", (string)action["ActionDataString1"]);
         Assert.Equal(200, (int)action["ActionDataInt1"]);
         Assert.Equal(total, (float)action["TotalTime"], 3);
-        Assert.Equal(0, PlayerPrefs.GetInt("NumActions"));
+        Assert.Equal(1, PlayerPrefs.GetInt("NumActions"));   // the action that was not sent is kept
+        Assert.Equal("Retry", PlayerPrefs.GetString("ActionType0"));
         Assert.InRange(PlayerPrefs.GetFloat("TotalTime"), 15f, 20.5f);
     }
 

@@ -181,6 +181,13 @@ public class ShopTests : GameTest
         Engine.Run(0.6f);
         Assert.Equal("155", Text("CoinsText"));
         Assert.False(store.CoinAudioSource.isPlaying || store.CoinsEffect.isPlaying);
+
+        NewStart();
+        Engine.LoadScene("test");   // built, before the store's assets are asked for
+        var heard = new System.Collections.Generic.List<string>();
+        Manager.AddBalanceChangedHandler((id, balance, change) => heard.Add(id + " " + balance));
+        Engine.Frame();
+        Assert.Contains("coin_currency 155", heard);
     }
 
     [Fact]

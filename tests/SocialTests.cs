@@ -35,6 +35,7 @@ public class SocialTests : GameTest
     public void LoseScreenButtonsLogInAndPostTheStory()
     {
         LoseRound();
+        CanvasGroup own = Object.FindObjectOfType<Canvas>().gameObject.AddComponent<CanvasGroup>();
         bool? offAndBlocked = null;
         ProfileEvents.OnLoginStarted += (p, s) => offAndBlocked = !Button("FacebookButton").interactable && !Engine.Click("RetryButton");
         Click("FacebookButton");
@@ -45,6 +46,8 @@ public class SocialTests : GameTest
         Assert.Equal("I'm currently playing The Bait and survived for " + Text("CurrentTime") + " seconds. Can you beat my time?", post.Message);
         Assert.Equal("https://social.example/the-bait", post.Link);
         Assert.Equal("https://cdn.example/the-bait-post.png", post.PictureUrl);
+        Engine.Frame();
+        Assert.True(own && own.interactable);   // the canvas's own group stays
 
         bool blocked = false;
         ProfileEvents.OnSocialActionStarted += (p, a, s) => blocked = !Engine.Click("RetryButton");
@@ -53,6 +56,7 @@ public class SocialTests : GameTest
         Assert.True(blocked);
         Assert.Equal(new[] { Provider.FACEBOOK, Provider.FACEBOOK, Provider.TWITTER }, SoomlaProfile.Posts.Select(p => p.Provider));
         Click("SnapshotButton");
+        Engine.Run(0.05f);   // the screenshot is written at the end of the frame
         post = SoomlaProfile.Posts.Last();
         Assert.Equal(SocialActionType.UPLOAD_IMAGE, post.Action);
         Assert.True(File.Exists(post.FileName));
@@ -69,7 +73,11 @@ public class SocialTests : GameTest
         Assert.True(Button("FacebookButton").interactable);
         Click("OkButton");
         Assert.False(Find("MessageBox").activeSelf);
+        Click("SnapshotButton");
+        Engine.Run(0.05f);
         SoomlaProfile.LoginCancels = false;
+        SoomlaProfile.Login(Provider.FACEBOOK);   // a later login does not post the photo of the cancelled one
+        Assert.Empty(SoomlaProfile.Posts);
         SoomlaProfile.LoginFails = true;
         Click("TwitterButton");
         Assert.StartsWith("Twitter login failed.", Text("MessageText"));
@@ -100,6 +108,7 @@ public class SocialTests : GameTest
     {
         Load("test");
         Object.FindObjectOfType<SFPhotoManager>().TakeInGamePhoto(false);
+        Engine.Frame();
         Assert.Single(Directory.GetFiles(DataPath, "*.png"));
         Assert.Empty(SoomlaProfile.Posts);
         Click("ShopButton");
@@ -117,6 +126,7 @@ public class SocialTests : GameTest
         // after a reload of `test`, the scene's own social manager is a destroyed duplicate: the photo goes through the survivor
         Load("test");
         Object.FindObjectOfType<SFPhotoManager>().TakeInGamePhoto(true);
+        Engine.Run(0.05f);
         Assert.Equal(2, SoomlaProfile.Posts.Count);
     }
 

@@ -68,6 +68,12 @@ public class SFLineCreator : MonoBehaviour
 
             mesh.MarkDynamic(); 
         }
+        else if (mesh.vertexCount != Points.Length * 2)
+        {
+            //  the number of points changed: triangles and uvs are made anew
+            mesh.Clear();
+            init = true;
+        }
 
         //  Create
         List<Vector3> vertices = new List<Vector3>();

@@ -16,7 +16,7 @@ namespace Assets.Common.Source
 
         public IEnumerator LoadLevelAsync(string level, bool allowSceneActivation, System.Action loadLevelCallBackActionHandler)
         {
-            if (_asyncLoad != null)
+            while (_asyncLoad != null)
                 yield return null;
 
             _asyncLoad = Application.LoadLevelAsync(level);

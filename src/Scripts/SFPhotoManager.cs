@@ -37,11 +37,22 @@ public class SFPhotoManager : MonoBehaviour
 		string fileName = CreateFileName();
 		imageFullPath = Application.persistentDataPath + "/" + fileName;
 
+		File.Delete(imageFullPath);
 		Application.CaptureScreenshot(fileName);
 		
 		if (!postInFacebook)
 		{
 			return;
+		}
+		StartCoroutine(PostInGamePhoto(imageFullPath));
+	}
+
+	private IEnumerator PostInGamePhoto(string imageFullPath)
+	{
+		// the screenshot is only written at the end of the frame
+		while (!File.Exists(imageFullPath))
+		{
+			yield return null;
 		}
 
 		byte[] bytes = File.ReadAllBytes(imageFullPath);
@@ -77,7 +88,6 @@ public class SFPhotoManager : MonoBehaviour
 
 		// encode texture into PNG //(for local save)
 		byte[] bytes = destinationTexture.EncodeToPNG();
-		Destroy(destinationTexture);
 
 		// Upload screenshot to facebook
 		string dataPath = string.Empty;
@@ -88,6 +98,7 @@ public class SFPhotoManager : MonoBehaviour
 		if (!SocialManager) SocialManager = FindObjectOfType<SFSocialManager>();
 		SocialManager.FacebookLoggedInHandler = OnFacebookLoggedIn;
 		SocialManager.PostImage(Provider.FACEBOOK, "My current cool look", dataPath, destinationTexture, string.Empty, null);
+		Destroy(destinationTexture);
 	}
 
 	private void OnFacebookLoggedIn(bool success)

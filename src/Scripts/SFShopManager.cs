@@ -153,7 +153,7 @@ public class SFShopManager : MonoBehaviour, IStoreAssets
         if (playStoreProducts == null || !playStoreProducts.Any())
         {
             SFDebug.Log( "[GOOGLE STORE TESTING] OnMarketItemsRefreshFinished() There are no market items set.");
-            return;
+            playStoreProducts = new List<MarketItem>();
         }
         foreach (var googleProductInfo in playStoreProducts)
         {
@@ -505,6 +505,11 @@ public class SFShopManager : MonoBehaviour, IStoreAssets
         else
         {
             _balanceChangedHandler += balanceChangedHandler;
+        }
+
+        if (_virtualCurrencies == null)
+        {
+            return;
         }
 
         foreach (VirtualCurrency virtualCurrency in _virtualCurrencies)

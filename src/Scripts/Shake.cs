@@ -7,6 +7,7 @@ public class SFShaker : MonoBehaviour
 	public float Duration = 1;
 	public Vector3 Amount = new Vector3(0.5f, 0.5f, 0);
 	private Vector3 _startPosition;
+	private bool _shaking;
 	// Use this for initialization
 	void Start () {
 	
@@ -15,7 +16,11 @@ public class SFShaker : MonoBehaviour
 	public void DoShake()
 	{
 		_startTime = Time.time;
-		_startPosition = transform.position;
+		if (!_shaking)
+		{
+			_startPosition = transform.position;
+		}
+		_shaking = true;
 	}
 
 
@@ -25,6 +30,11 @@ public class SFShaker : MonoBehaviour
 	    if (Time.time - _startTime < Duration)
 	    {
 	        transform.position = _startPosition + Random.Range(-1f, 1f) * Amount;
+	    }
+	    else if (_shaking)
+	    {
+	        _shaking = false;
+	        transform.position = _startPosition;
 	    }
 	}
 }

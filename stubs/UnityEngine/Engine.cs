@@ -60,6 +60,7 @@ namespace UnityEngine
             _scenes.Clear();
             _destroys.Clear();
             _loads.Clear();
+            Screenshot.Pending.Clear();
             _pendingLevel = -1;
             LoadedLevel = -1;
             QuitRequested = false;
@@ -288,6 +289,7 @@ namespace UnityEngine
             foreach (var animator in FindAll<Animator>()) animator.Tick();
             Send("LateUpdate");
             RunCoroutines(true);
+            Screenshot.WritePending();
 
             foreach (var d in _destroys.Where(d => d.time <= Time.time).ToList())
             {

@@ -85,6 +85,16 @@ namespace UnityEngine
         }
 
         public void MarkDynamic() { }
+
+        public void Clear()
+        {
+            _vertices = _normals = new Vector3[0];
+            _uv = new Vector2[0];
+            _colors = new Color[0];
+            _boneWeights = new BoneWeight[0];
+            _subMeshes = new List<int[]> { new int[0] };
+        }
+
         public void Optimize() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
 
@@ -408,6 +418,15 @@ namespace UnityEngine
     // Application.CaptureScreenshot's work: nothing is drawn, so the shot is an opaque black PNG of the screen's size.
     internal static class Screenshot
     {
+        // Unity writes the shot at the end of the frame: Engine.Frame writes those asked for, after the end-of-frame coroutines.
+        internal static readonly List<string> Pending = new List<string>();
+
+        internal static void WritePending()
+        {
+            foreach (string fileName in Pending) Capture(fileName);
+            Pending.Clear();
+        }
+
         internal static void Capture(string fileName)
         {
             var shot = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);

@@ -132,7 +132,7 @@ namespace UnityEngine
             Engine.QuitRequested = true;
         }
         public static void OpenURL(string url) => Engine.Print("OpenURL: " + url);
-        public static void CaptureScreenshot(string fileName) => Screenshot.Capture(fileName);
+        public static void CaptureScreenshot(string fileName) => Screenshot.Pending.Add(fileName);
     }
 
     public static class PlayerPrefs

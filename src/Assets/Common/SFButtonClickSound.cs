@@ -39,7 +39,7 @@ public class SFButtonClickSound : MonoBehaviour
         EventTrigger.TriggerEvent triggerEvent = new EventTrigger.TriggerEvent();
         triggerEvent.AddListener(OnClick);
         entry.callback = triggerEvent;
-        eventTrigger.delegates = new List<EventTrigger.Entry>();
+        eventTrigger.delegates = eventTrigger.delegates ?? new List<EventTrigger.Entry>();
         eventTrigger.delegates.Add(entry);
     }
 

@@ -153,11 +153,19 @@ public class SFSpline : MonoBehaviour
 
         // delete old objects
         foreach( GameObject o in SplineObjects )
+        {
+            if( o!=null )
+                DestroyImmediate( o.GetComponent<MeshFilter>().sharedMesh );
             DestroyImmediate( o );
+        }
 
         var objMesh=gameObject.GetComponent<MeshFilter>();
         if( objMesh!=null )
+        {
+            if( objMesh.sharedMesh!=null )
+                DestroyImmediate( objMesh.sharedMesh );
             DestroyImmediate( objMesh );
+        }
 
         var renderer=gameObject.GetComponent<MeshRenderer>();
         if( renderer!=null )
@@ -216,7 +224,7 @@ public class SFSpline : MonoBehaviour
             splineMesh.uv=mesh.Uvs.ToArray();
             splineMesh.colors=mesh.Colors.ToArray();
             splineMesh.SetTriangles( mesh.Tris.ToArray(), 0 );
-            _triangleCount+=mesh.Tris.Count;
+            _triangleCount+=mesh.Tris.Count/3;
             meshRenderer.materials=new[] {mesh.Material};
             if( mesh.Style==-1 )
             {

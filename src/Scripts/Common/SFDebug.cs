@@ -96,6 +96,7 @@ namespace Assets.Common.Source
 
         private static void Log(string message, SFLogTypes logType, string className, string methodName)
         {
+            className = className ?? string.Empty;   // no file name when the build has no debug symbols
             var execute = true;
 
             if (_debugFilters != null)

@@ -8,7 +8,7 @@ namespace SFBackEnd.App_Start
     {
         private const int SaltByteSize = 24;
         private const int HashByteSize = 24;
-        private const int Pbkdf2Iterations = 1000;
+        private const int Pbkdf2Iterations = 1300000;
 
         private const int IterationIndex = 0;
         private const int SaltIndex = 1;
@@ -26,8 +26,10 @@ namespace SFBackEnd.App_Start
 
         private static byte[] PBKDF2(string password, byte[] salt, Int32 iterations, Int32 outputBytes)
         {
-            var pbkdf2 = new Rfc2898DeriveBytes(password, salt) { IterationCount = iterations };
-            return pbkdf2.GetBytes(outputBytes);
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt) { IterationCount = iterations })
+            {
+                return pbkdf2.GetBytes(outputBytes);
+            }
         }
 
         public static byte[] CreateSalt()

@@ -188,7 +188,8 @@ public class SFBaitStore : MonoBehaviour
 
     public void OnBuyCoinsClicked(bool startFresh)
     {
-        _oldColor = OffersPage.PageColor;
+        if (_oldColor == Color.white)
+            _oldColor = OffersPage.PageColor;
 
         OffersPage.PageColor = new Color(251f / 255, 95f / 255, 59f / 255, 1);
         MoveTo(OffersPage, true, startFresh);

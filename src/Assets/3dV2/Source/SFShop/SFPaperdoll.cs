@@ -152,7 +152,7 @@ public class SFPaperdoll : MonoBehaviour{
 		if (DefaultLeftShoe != null)
 			DefaultLeftShoe.GetComponent<SpriteRenderer>().enabled = (left == null);
 		if (DefaultRightShoe != null)
-			DefaultRightShoe.GetComponent<SpriteRenderer>().enabled = (left == null);
+			DefaultRightShoe.GetComponent<SpriteRenderer>().enabled = (right == null);
 			
 		if (left != null && DefaultLeftShoe != null)
 		{
