@@ -1,4 +1,4 @@
-// Own class (missing from the first commit): the client of the game's server, a persistent singleton.
+// The client of the game's server, a persistent singleton.
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;

@@ -1,4 +1,4 @@
-// Own class (missing from the first commit): parameters the game server gives, stored in KeyValueStorage.
+// Parameters that the game server gives, stored in KeyValueStorage.
 using System.Globalization;
 using Soomla;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Issue 3: the start (logo, start screen), a round, pause and quit, music and sound, through the host's scenes.
+// The start (logo, start screen), a round, pause and quit, music and sound, through the host's scenes.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

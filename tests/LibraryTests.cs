@@ -1,4 +1,4 @@
-// Tests of the studio's common components (issue 8), built with new GameObject/AddComponent and run by frames as a game would.
+// Tests of the studio's common components, built with new GameObject/AddComponent and run by frames as a game would.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Issues 6 and 11 through the scenes' offer manager, the bait store's offer list, the phone stand-in and the server stand-in.
+// Free-coin offers through the scenes' offer manager, the bait store's offer list, the phone stand-in and the server stand-in.
 using System;
 using System.Linq;
 using Soomla;

@@ -1,4 +1,4 @@
-// Issue 5 through the real client and the server stand-in: registration, price list, statistics, server params.
+// The game server through the real client and the server stand-in: registration, price list, statistics, server params.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;

@@ -1,4 +1,4 @@
-// Issue 4 through the host's scenes: the shop list, buying, apparel, upgrades, coins shown, coin packs, the bait store.
+// The shop through the host's scenes: the shop list, buying, apparel, upgrades, coins shown, coin packs, the bait store.
 using System.Linq;
 using SFSDK;
 using Soomla.Store;

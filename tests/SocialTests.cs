@@ -1,4 +1,4 @@
-// Issue 7: sharing the time survived, leaderboards, photos and the rating page, through the `test` scene.
+// Sharing the time survived, leaderboards, photos and the rating page, through the `test` scene.
 using System.IO;
 using System.Linq;
 using GooglePlayGames;
