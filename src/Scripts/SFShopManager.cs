@@ -157,32 +157,32 @@ public class SFShopManager : MonoBehaviour, IStoreAssets
         }
         foreach (var googleProductInfo in playStoreProducts)
         {
-            string googleCompanyId = googleProductInfo.ProductId;
+            string googleProductId = googleProductInfo.ProductId;
             string googleTitle = googleProductInfo.MarketTitle;
             string googleDescription = googleProductInfo.MarketDescription;
             string googlePriceandCurrency = googleProductInfo.MarketPriceAndCurrency;
             string googleCurrency = googleProductInfo.MarketCurrencyCode;
             double googlePrice = googleProductInfo.Price;
 
-            SFShopItem localItem = _idToShopItems.Values.FirstOrDefault(storedItem => storedItem.ProductId.Equals(googleCompanyId));
+            SFShopItem localItem = _idToShopItems.Values.FirstOrDefault(storedItem => storedItem.ProductId.Equals(googleProductId));
 
             if (localItem == null)
             {
-                SFDebug.LogError("[GOOGLE STORE TESTING] OnMarketItemsRefreshFinished() There is no shop manager local store item with product id : " + googleCompanyId);
+                SFDebug.LogError("[GOOGLE STORE TESTING] OnMarketItemsRefreshFinished() There is no shop manager local store item with product id : " + googleProductId);
                 continue;
             }
 
-            var soomlaLocalVG = StoreInfo.GetPurchasableItemWithProductId(googleCompanyId);
+            var soomlaLocalVG = StoreInfo.GetPurchasableItemWithProductId(googleProductId);
 
             if (soomlaLocalVG == null)
             {
-                SFDebug.LogError("[GOOGLE STORE TESTING] OnMarketItemsRefreshFinished() There is no Soomla local store item with product id : " + googleCompanyId);
+                SFDebug.LogError("[GOOGLE STORE TESTING] OnMarketItemsRefreshFinished() There is no Soomla local store item with product id : " + googleProductId);
                 continue;
             }
 
             localItem.SetSoomlaPurchableVirtualItem(soomlaLocalVG);      
 
-            SFDebug.Log( "[GOOGLE STORE TESTING :: FROM GOOGLE] SHOP MANAGER OnMarketItemsRefreshFinished() ID : " + googleCompanyId + " Title : " + googleTitle +
+            SFDebug.Log( "[GOOGLE STORE TESTING :: FROM GOOGLE] SHOP MANAGER OnMarketItemsRefreshFinished() ID : " + googleProductId + " Title : " + googleTitle +
                                              " Description : " + googleDescription + " Price : " + googlePrice + " CurrencyCode : " + googleCurrency + " Price And Currency: " + googlePriceandCurrency );
         }
 

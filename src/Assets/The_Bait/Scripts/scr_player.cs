@@ -134,17 +134,17 @@ public class scr_player : MonoBehaviour
 			
 			if (Mathf.Abs(rig.velocity.x) < 10 && @global.stamina > 5)
 			{
-				bool boo = false;
+				bool pushed = false;
 				if (_buttonHandler.IsButtonDown(RightButton))
 				{
 					rig.AddForce(new Vector2(@global.player_power, 0), ForceMode2D.Impulse);
-					boo = true;
+					pushed = true;
 				}
 				
 				if (_buttonHandler.IsButtonDown(LeftButton))
 				{
 					rig.AddForce(new Vector2(-@global.player_power, 0), ForceMode2D.Impulse);
-					boo = true;
+					pushed = true;
 				}
 				
 				if (Mathf.Abs(transform.position.x) > 7)

@@ -52,11 +52,11 @@ public class SFButtonHandler
             {
                 var touch = Input.touches[t];
 
-                RectTransform t2 = Buttons[i].GetComponent<RectTransform>();
+                RectTransform buttonRect = Buttons[i].GetComponent<RectTransform>();
 
-                var touchPosition = t2.InverseTransformPoint(touch.position);
+                var touchPosition = buttonRect.InverseTransformPoint(touch.position);
 
-                if (t2.rect.Contains(touchPosition))
+                if (buttonRect.rect.Contains(touchPosition))
                 {
                     pressed = true;
                     usedFingers.Add(touch.fingerId);

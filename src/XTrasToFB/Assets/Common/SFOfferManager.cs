@@ -190,9 +190,7 @@ public class SFOfferManager : MonoBehaviour
             offerJson.GetField(ref offer.ObjectiveURL, "ObjectiveURL", null);
             offerJson.GetField(ref offer.IconURL, "IconURL", null);
             offerJson.GetField(ref offer.PackageName, "AppId", null);
-            int taloloCoinReward = 0;
-            offerJson.GetField(ref taloloCoinReward, "Reward", null);
-            offer.Reward = taloloCoinReward;
+            offerJson.GetField(ref offer.Reward, "Reward", null);
 
             if (string.IsNullOrEmpty(offer.PackageName))
             {

@@ -269,10 +269,10 @@ public class SFShopList : MonoBehaviour
             shopItemElement.UnequipAction = OnUnequipShopItem;
             shopItemElement.UpgradeAction = OnUpgradeShopItem;
             UpdateElementState(shopItemElement);
-            SFExpandableList expAnimator = GetComponent<SFExpandableList>();
-            if (expAnimator != null)
+            SFExpandableList expandableList = GetComponent<SFExpandableList>();
+            if (expandableList != null)
             {
-                expAnimator.ExpandElement(shopItemElement.GetComponent<Animator>());
+                expandableList.ExpandElement(shopItemElement.GetComponent<Animator>());
             } 
         }        
     }
