@@ -80,15 +80,15 @@ public class SFSpline : MonoBehaviour
                                       alpha );
                 Vector3 normal=GetFirstDerivative( Points[ i ].Pos, Points[ i ].RightPos, Points[ next ].LeftPos,
                                                    Points[ next ].Pos, alpha );
-                Vector3 tangeltNormal=new Vector3( -normal.y, normal.x, 0 );
+                Vector3 tangentNormal=new Vector3( -normal.y, normal.x, 0 );
 
-                tangeltNormal.Normalize();
+                tangentNormal.Normalize();
 
                 SFSplineRenderPoint rp=new SFSplineRenderPoint();
 
                 rp.Segment=i;
                 rp.Alpha=alpha;
-                rp.Normal=tangeltNormal;
+                rp.Normal=tangentNormal;
                 rp.Pos=pos;
                 rp.Pos.z=0;
 

@@ -7,14 +7,14 @@ using UnityEngine.Audio;
 public class SFLogo : MonoBehaviour
 {
     public AudioMixer audioMixer;
-    private Action _onLoadLevelActiondHandler;
+    private Action _onLoadLevelActionHandler;
     private bool _sceneLoaded = false;
     private bool _animationFinished = false;
 
     void Start()
     {
         @global.audioMixer = audioMixer;
-        _onLoadLevelActiondHandler = OnLoadLevelActiondHandler;
+        _onLoadLevelActionHandler = OnLoadLevelActionHandler;
     }
 
     void Update()
@@ -48,7 +48,7 @@ public class SFLogo : MonoBehaviour
         SFDebug.Log("Animation started. Start loaded level now! Time : " + DateTime.Now);
 
         // At this time let's start loading the main menu.
-        StartCoroutine(SFLevelLoader.Instance.LoadLevelAsync("test", false, _onLoadLevelActiondHandler));
+        StartCoroutine(SFLevelLoader.Instance.LoadLevelAsync("test", false, _onLoadLevelActionHandler));
     }
 
     // Called from animation to know when it's done
@@ -68,12 +68,12 @@ public class SFLogo : MonoBehaviour
         }
     }
 
-    void OnLoadLevelActiondHandler()
+    void OnLoadLevelActionHandler()
     {
         if (_sceneLoaded) 
             return;
 
-        SFDebug.Log("OnLoadLevelActiondHandler() Loading complete! Time : " + DateTime.Now);
+        SFDebug.Log("OnLoadLevelActionHandler() Loading complete! Time : " + DateTime.Now);
 
         _sceneLoaded = true;
         if (_animationFinished)

@@ -54,7 +54,7 @@ public class SFBaitStore : MonoBehaviour
 	    }
     }
 
-    public void OnBalanceChanged(string currecy, int amount, int amountAdded)
+    public void OnBalanceChanged(string currency, int amount, int amountAdded)
     {
         if (amountAdded > 10)
         {
