@@ -22,7 +22,7 @@ public class SFForceField : MonoBehaviour
     {
         if (RotatedObject != null && ObjRotation)
         {
-            angle = RotatedObject.transform.rotation.eulerAngles.z * 57.29577951308232;
+            angle = RotatedObject.transform.rotation.eulerAngles.z * Mathf.Rad2Deg;
             Rotated = RotatedObject.transform.rotation.eulerAngles.z > 0 && RotatedObject.transform.rotation.eulerAngles.z < 350;
             foreach (ParticleSystem particle in Particles)
                 particle.enableEmission = Rotated;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Common.Source;
-using Soomla;
 using Soomla.Profile;
 using UnityEngine;
 using UnityEngine.UI;
@@ -199,7 +198,7 @@ public class SFScreenSelection : MonoBehaviour
 		                         	"The Bait",
 									@global.GetServerParams().FacebookPostLink,
 		                         	@global.GetServerParams().FacebookPostImageUrl,
-		                         	(Reward)null);
+		                         	null);
 	}
 
 	public void OnShopButtonClicked()
